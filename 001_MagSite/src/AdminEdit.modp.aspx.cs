@@ -133,11 +133,11 @@ namespace MagSite
 			TextBoxTitle.Text = sectionDef.Title;
 			LabelAlterTitle.Text = createAlterText( parentSectionDef.Title );
 
-			CheckBoxHeaderTextType.Checked = (sectionDef.HeadTextType == EBodyType.WikiHyde);
+			CheckBoxHeaderTextType.Checked = (sectionDef.HeadTextType == EBodyType.MagML);
 			TextBoxHeadText.Text = sectionDef.HeadText;
 			LabelAlterHeadText.Text = createAlterMultiLineText( parentSectionDef.HeadText );
 
-			CheckboxFootTextType.Checked = (sectionDef.FootTextType == EBodyType.WikiHyde);
+			CheckboxFootTextType.Checked = (sectionDef.FootTextType == EBodyType.MagML);
 			TextBoxFootText.Text = sectionDef.FootText;
 			LabelAlterFootText.Text = createAlterText( parentSectionDef.FootText );
 
@@ -218,9 +218,9 @@ namespace MagSite
 			RawSectionDef  sectionDef = SectionDefManager.GetSectionDef(fullKeyword).GetRawSectionDef();
 
 			sectionDef.Title = TextBoxTitle.Text;
-			sectionDef.HeadTextType = CheckBoxHeaderTextType.Checked ? EBodyType.WikiHyde : EBodyType.PreFormat;
+			sectionDef.HeadTextType = CheckBoxHeaderTextType.Checked ? EBodyType.MagML : EBodyType.PlaneText;
 			sectionDef.HeadText = TextBoxHeadText.Text;
-			sectionDef.FootTextType = CheckboxFootTextType.Checked ? EBodyType.WikiHyde : EBodyType.PreFormat;
+			sectionDef.FootTextType = CheckboxFootTextType.Checked ? EBodyType.MagML : EBodyType.PlaneText;
 			sectionDef.FootText = TextBoxFootText.Text;
 			sectionDef.SystemMessageTitle = TextBoxSystemMessageTitle.Text;
  			sectionDef.NewContentsTitle = TextBoxNewContentsTitle.Text;

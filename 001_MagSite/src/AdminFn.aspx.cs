@@ -7,6 +7,7 @@ namespace MagSite
 	using System.IO;
 	using System.Text;
 	using System.Web;
+	using System.Web.Profile;
 	using System.Web.Security;
 	using System.Web.SessionState;
 	using System.Web.UI;

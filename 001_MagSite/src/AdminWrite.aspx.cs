@@ -18,6 +18,7 @@ namespace MagSite
     using System.Web.UI.WebControls;
     using System.Xml;
     using System.Xml.Linq;
+    using Authorization = MagSiteLib.Authorization;
 
     public class AdminWrite : Page, IRequiresSessionState
     {
@@ -204,7 +205,7 @@ namespace MagSite
                     return EBodyType.MagML;
 
                 case "XHTML":
-                    return EBodyType.XHTML;
+                    return EBodyType.XhtmlFragment;
             }
             // Any drop-down value other than the three listed is treated as a program error.
             throw new ApplicationException(DropDownListBodyType.SelectedValue + "は解釈できない本文型です。");
@@ -385,7 +386,7 @@ namespace MagSite
             // validation is kept in the draft.
             updateItemWithoutAttachedFiles(handlingItemID);
 
-            if (getBodyType() == EBodyType.XHTML && TextBoxTitle.Text.Trim().Length == 0)
+            if (getBodyType() == EBodyType.XhtmlFragment && TextBoxTitle.Text.Trim().Length == 0)
             {
                 setErrorMessage("タイトルが入力されていません。");
                 return false;
@@ -424,7 +425,7 @@ namespace MagSite
             }
             // Note: After passed this step, validations of PeruAsins will be completed. Should NOT check PeruAsins.
 
-            if (getBodyType() == EBodyType.XHTML)
+            if (getBodyType() == EBodyType.XhtmlFragment)
             {
                 // 形式がXhtmlなら、XML パース可能な状態に保つ (出力は独力、読み込みはXmlDocument の処理に任せる)。
                 try
@@ -482,7 +483,7 @@ namespace MagSite
                     magml.Compile(newBody, fileInformations, false, true);
                     newBody = magml.RenderedBody;
 
-                    newBodyType = EBodyType.XHTML;
+                    newBodyType = EBodyType.XhtmlFragment;
                     // A MagML error still shows the preview but returns false, which blocks
                     // ButtonWrite.
                     valid = !magml.EncountedError;
@@ -494,7 +495,7 @@ namespace MagSite
 
                 // getDateTime can throw FormatException for a bad field; it is caught below and
                 // shown as the error message.
-                LabelPreview.Text += WriteLib.BuildPreviewXhtmlFragment(handlingItemID, WriteLib.BuildSubject(newSubject, item.AdditionalTitle), getDateTime(), keyword, newBody, item.AttachedFiles, item.AllPeruAsin, newBodyType == EBodyType.XHTML);
+                LabelPreview.Text += WriteLib.BuildPreviewXhtmlFragment(handlingItemID, WriteLib.BuildSubject(newSubject, item.AdditionalTitle), getDateTime(), keyword, newBody, item.AttachedFiles, item.AllPeruAsin, newBodyType == EBodyType.XhtmlFragment);
             }
             catch (FormatException ex)
             {
@@ -718,11 +719,11 @@ namespace MagSite
                         DropDownListBodyType.SelectedValue = "PlaneText";
                         break;
 
-                    case EBodyType.XHTML:
+                    case EBodyType.XhtmlFragment:
                         DropDownListBodyType.SelectedValue = "XHTML";
                         break;
 
-                    case EBodyType.UnknownImageFormat:
+                    case EBodyType.XhtmlByText:
                         DropDownListBodyType.SelectedValue = "XHTML";
                         break;
 

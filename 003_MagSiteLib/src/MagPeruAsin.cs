@@ -1,5 +1,4 @@
 using System.IO.Compression;
-using AWebProcedureFramework40;
 using System.Xml;
 
 namespace MagSiteLib

@@ -4,7 +4,6 @@ using System.IO;
 using System.Xml;
 using System.Xml.Schema;
 using Dom=System.Xml.XmlDocument;
-using MagSite.AWP;
 
 namespace MagSiteLib
 {
