@@ -1629,7 +1629,7 @@ namespace MagSite
                 // Collapses "$$asin" or "$$asinr" plus any text to the tag and the first 10 to 13
                 // alphanumeric run, dropping the rest of the line; e.g. "$$asinr book 4774134902
                 // (new)" becomes "$$asinr 4774134902".
-                line = Regex.Replace(line, "(?<asin>\\$\\$asinr?)[ \t]+.+?(?<id>[0-9a-zA-Z]{10,13}).*", "${asin} ${id}");
+                line = Regex.Replace(line, "(?<asin>\\$\\$asinr?)[ \t]+.*?(?<id>[0-9a-zA-Z]{10,13}).*", "${asin} ${id}");
                 render.AppendLine(line);
             }
             TextBoxBody.Text = render.ToString();
