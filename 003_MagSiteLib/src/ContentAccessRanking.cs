@@ -1,13 +1,20 @@
-// SKELETON: to be replaced by the real class
-using System;
-using System.Collections;
-using System.Collections.Generic;
-using NestedHtmlWriter;
+using System.IO;
 
 namespace MagSiteLib
 {
+	/// <summary>
+	/// コンテンツのアクセスランキング(対象はアイテムID)。
+	/// </summary>
 	public class ContentAccessRanking
 	{
-		public static void RemoveItem(ItemID itemID) { throw new NotImplementedException(); }
+		/// <summary>
+		/// すべてのコンテンツランキングからアイテムを取り除く。
+		/// </summary>
+		public static void RemoveItem(ItemID itemID)
+		{
+			string mask = FileLayout.GetContentAccessRankingWildCard();
+			foreach (string fileName in Directory.GetFiles(Path.GetDirectoryName(mask), Path.GetFileName(mask)))
+				new AccessRanking(fileName, delegate(string s) { return new ItemID(s); }).RemoveTarget(itemID);
+		}
 	}
 }

@@ -1,13 +1,15 @@
-// SKELETON: to be replaced by the real class
 using System;
-using System.Collections;
-using System.Collections.Generic;
-using NestedHtmlWriter;
 
 namespace MagSiteLib
 {
 	public class PeruSearchUtil
 	{
-		public static string GetPeruSearchIndexes() { throw new NotImplementedException(); }
+		/// <summary>
+		/// 商品検索で選べる検索インデックス (1行に1つ)。
+		/// </summary>
+		public static string GetPeruSearchIndexes()
+		{
+			return "All\r\nBooks\r\nMusic\r\nDVD\r\nVideoGames\r\n";
+		}
 	}
 }

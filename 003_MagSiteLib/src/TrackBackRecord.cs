@@ -1,19 +1,35 @@
-// SKELETON: to be replaced by the real class
 using System;
-using System.Collections;
-using System.Collections.Generic;
-using NestedHtmlWriter;
+using System.Net;
 
 namespace MagSiteLib
 {
+	/// <summary>
+	/// 受信したトラックバック1件。受信日時は秒までで持つ(yyyyMMddHHmmss で識別するため)。
+	/// </summary>
 	public class TrackBackRecord
 	{
-		public TrackBackRecord(ItemID itemID, string title, string excerpt, string url, string siteName, System.Net.IPAddress ipAddress, DateTime recievedDateTime) { throw new NotImplementedException(); }
-		public string Title { get { throw new NotImplementedException(); } }
-		public string Excerpt { get { throw new NotImplementedException(); } }
-		public string Url { get { throw new NotImplementedException(); } }
-		public string SiteName { get { throw new NotImplementedException(); } }
-		public System.Net.IPAddress IpAddress { get { throw new NotImplementedException(); } }
-		public DateTime RecievedDateTime { get { throw new NotImplementedException(); } }
+		private string title;
+		private string excerpt;
+		private string url;
+		private string siteName;
+		private IPAddress ipAddress;
+		private DateTime recievedDateTime;
+
+		public TrackBackRecord(ItemID itemID, string title, string excerpt, string url, string siteName, IPAddress ipAddress, DateTime recievedDateTime)
+		{
+			this.title = title;
+			this.excerpt = excerpt;
+			this.url = url;
+			this.siteName = siteName;
+			this.ipAddress = ipAddress;
+			this.recievedDateTime = new DateTime(recievedDateTime.Ticks - recievedDateTime.Ticks % TimeSpan.TicksPerSecond);
+		}
+
+		public string Title { get { return title; } }
+		public string Excerpt { get { return excerpt; } }
+		public string Url { get { return url; } }
+		public string SiteName { get { return siteName; } }
+		public IPAddress IpAddress { get { return ipAddress; } }
+		public DateTime RecievedDateTime { get { return recievedDateTime; } }
 	}
 }
