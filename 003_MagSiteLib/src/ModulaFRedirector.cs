@@ -1,13 +1,16 @@
-// SKELETON: to be replaced by the real class
-using System;
-using System.Collections;
-using System.Collections.Generic;
-using NestedHtmlWriter;
+using System.IO;
+using System.Web;
 
 namespace MagSiteLib
 {
+	/// <summary>
+	/// .aspx のページから、同じ名前の .modf のページへリダイレクトする。クエリ文字列はそのまま渡す。
+	/// </summary>
 	public class ModulaFRedirector
 	{
-		public static void Redirect(System.Web.HttpResponse response, System.Web.HttpRequest request) { throw new NotImplementedException(); }
+		public static void Redirect(HttpResponse response, HttpRequest request)
+		{
+			response.Redirect(Path.GetFileNameWithoutExtension(request.FilePath) + ".modf" + request.Url.Query);
+		}
 	}
 }

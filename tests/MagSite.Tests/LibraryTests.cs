@@ -99,5 +99,25 @@ namespace MagSite.Tests
 			ItemListManager.Reset();
 			Assert.Equal("お知らせ", ItemListManager.SystemMessageList.GetItem(id).Subject);
 		}
+		[Fact]
+		public void KeywordAccessRankingCountsParentsKeepsThemAndRemovesThem()
+		{
+			FullKeyword keyword = TestData.NewKeyword("rank");
+			FullKeyword child = TestData.Child(keyword, "c");
+			KeywordAccessRanking.AppendAccessedDate(child, new DateTime(2012, 1, 1, 15, 0, 0));
+			KeywordAccessRanking.AppendAccessedDate(child, new DateTime(2012, 1, 1, 16, 0, 0));
+			KeywordAccessRanking.Reset();
+
+			string root = FileLayout.GetKeywordAccessTotalRankingFileName(FullKeyword.RootKeyword);
+			Assert.Contains("count=\"2\">" + child + "<", File.ReadAllText(root));
+			Assert.Contains("count=\"2\">" + keyword + "<", File.ReadAllText(root));
+			Assert.Contains("count=\"2\">" + child + "<", File.ReadAllText(FileLayout.GetKeywordAccessTotalRankingFileName(keyword)));
+			Assert.True(File.Exists(FileLayout.GetKeywordAccessRankingFileName(keyword, new DateTime(2012, 1, 3))));
+
+			KeywordAccessRanking.RemoveKeyword(child);
+			KeywordAccessRanking.Reset();
+			Assert.DoesNotContain(">" + child + "<", File.ReadAllText(root));
+			Assert.Contains(">" + keyword + "<", File.ReadAllText(root));
+		}
 	}
 }
