@@ -1,14 +1,36 @@
-// SKELETON: to be replaced by the real class
 using System;
-using System.Collections;
-using System.Collections.Generic;
-using NestedHtmlWriter;
+using System.IO;
 
 namespace MagSiteLib
 {
+	/// <summary>
+	/// マスターID。FileLayout.GetAuthMasterFileName() のテキストファイルの1行目に置く。
+	/// ファイルがなければ(または空なら) "master"。ファイルを書き換えればマスターIDを戻せる。
+	/// </summary>
 	public class AuthMasterFile
 	{
-		public static string ID { get { throw new NotImplementedException(); } set { throw new NotImplementedException(); } }
-		public static void Update() { throw new NotImplementedException(); }
+		private static string newID = null;
+
+		public static string ID
+		{
+			get
+			{
+				if (newID != null) return newID;
+				string fileName = FileLayout.GetAuthMasterFileName();
+				string line = File.Exists(fileName) ? new StringReader(File.ReadAllText(fileName)).ReadLine() : null;
+				return String.IsNullOrWhiteSpace(line) ? "master" : line.Trim();
+			}
+			set { newID = value; }
+		}
+
+		/// <summary>
+		/// 設定したIDをファイルに書く
+		/// </summary>
+		public static void Update()
+		{
+			if (newID == null) return;
+			File.WriteAllText(FileLayout.GetAuthMasterFileName(), newID + "\n");
+			newID = null;
+		}
 	}
 }

@@ -1,13 +1,15 @@
-// SKELETON: to be replaced by the real class
 using System;
-using System.Collections;
-using System.Collections.Generic;
-using NestedHtmlWriter;
 
 namespace MagSiteLib
 {
+	/// <summary>
+	/// 配布ごとの設定
+	/// </summary>
 	public class Customize
 	{
+		/// <summary>
+		/// 利用期限。利用期間は与えられていない。
+		/// </summary>
 		public static readonly DateTime DateTimeToUse = DateTime.MinValue;
 	}
 }

@@ -1,11 +1,10 @@
-// SKELETON: to be replaced by the real class
 using System;
-using System.Collections;
-using System.Collections.Generic;
-using NestedHtmlWriter;
 
 namespace MagSiteLib
 {
+	/// <summary>
+	/// 操作の権限がないことを示す。Message は管理ページにそのまま表示される。
+	/// </summary>
 	public class NotPermittedException : ApplicationException
 	{
 		public NotPermittedException(string message) : base(message) { }

@@ -1,0 +1,1 @@
+<%@ Page Language="C#" Inherits="MagSite.SiteMap" AutoEventWireup="true" %>
