@@ -1,0 +1,15 @@
+using Xunit;
+
+namespace MagSite.Tests
+{
+	[Collection("site")]
+	public class SendingTests
+	{
+		/// <summary>
+		/// Makes this class's data before the site starts.
+		/// </summary>
+		public static void Prepare()
+		{
+		}
+	}
+}
