@@ -26,7 +26,10 @@ start() {
 			{ echo "The site is already running: ./site.sh stop first" >&2; exit 1; }
 	done
 	stop
-	dotnet build MagSite.sln -nologo -v q || exit 1
+	# サイト (ライブラリと代替を含む) と商品検索の代替をビルドする。テストはビルドしない (テストの実行中に起動されるので)
+	for project in 001_MagSite/MagSite.csproj stubs/PeruService/PeruService.csproj; do
+		dotnet build "$project" -nologo -v q || exit 1
+	done
 	mkdir -p "$RUN/temp"
 	# データフォルダ: 指定があれば web.config が読み込む appSettings.local.config に書く。なければサイトのフォルダ
 	if [ -n "$1" ]; then

@@ -134,8 +134,14 @@ namespace MagSite.Tests
 					continue;
 				if (m.Value.StartsWith("<textarea"))
 					all[name] = HttpUtility.HtmlDecode(m.Value.Substring(m.Value.IndexOf('>') + 1).TrimStart('\r', '\n'));
-				else if (m.Value.StartsWith("<select"))
-					all[name] = attribute(Regex.Match(m.Value, "<option selected[^>]*>|<option [^>]*>").Value, "value");
+				else if (m.Value.StartsWith("<select")) {
+					// the selected option, else the first; a list with no option is not sent
+					Match option = Regex.Match(m.Value, "<option selected[^>]*>");
+					if (!option.Success)
+						option = Regex.Match(m.Value, "<option [^>]*>");
+					if (option.Success)
+						all[name] = attribute(option.Value, "value");
+				}
 				else
 					all[name] = attribute(m.Value, "value") ?? "on";
 			}
