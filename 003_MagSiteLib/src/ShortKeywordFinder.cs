@@ -69,8 +69,9 @@ namespace MagSiteLib
 		{
 			foreach ( string oneKey in table.Keys )
 			{
-				// Compares references with ==, whereas Replace uses Equals.
-				if ( table[oneKey] == fullkeyword )
+				// Compares by value with Equals, as Replace does: the caller's keyword is never the
+				// instance stored here.
+				if ( table[oneKey].Equals(fullkeyword) )
 				{
 					table.Remove(oneKey);
 					return;

@@ -1,3 +1,11 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Net.Http;
+using System.Reflection;
+using System.Text;
 using System.Xml;
 using MagSiteLib;
 using Xunit;
@@ -43,6 +51,111 @@ namespace MagSite.Tests
 				titles += title.InnerText + "|";
 			Assert.Contains("新しい記事|", titles);
 			Assert.Contains("古い記事|", titles);
+		}
+
+		private static string[] mails()
+		{
+			return Directory.GetFiles(FileLayout.GetMailPickupDirectoryName(), "*.eml");
+		}
+
+		/// <summary>
+		/// The body of the one mail sent since the list was taken (base64 as the site writes it).
+		/// </summary>
+		private static string newMail(string[] before)
+		{
+			string[] added = mails().Except(before).ToArray();
+			Assert.Single(added);
+			string text = File.ReadAllText(added[0]);
+			Assert.Contains("Content-Transfer-Encoding: base64", text);
+			return Encoding.UTF8.GetString(Convert.FromBase64String(text.Substring(text.IndexOf("\r\n\r\n") + 4)));
+		}
+
+		private static Page ping(ItemID target, string source)
+		{
+			return new Browser().Post("tb.aspx/" + target, new FormUrlEncodedContent(new Dictionary<string, string> {
+				{ "title", "言及した記事" }, { "excerpt", "概要の文" }, { "blog_name", "よそのブログ" },
+				{ "url", Browser.Base + "attach/" + SitePreparation.Older + "/" + source } }));
+		}
+
+		[Fact]
+		public void TrackBackPingIsStoredAndReportedByMail()
+		{
+			string[] before = mails();
+			Assert.Contains("<error>0</error>", ping(SitePreparation.Pinged, "source.html").Body);
+			Assert.Contains("よそのブログ", File.ReadAllText(FileLayout.GetTrackBackFileName(SitePreparation.Pinged)));
+			string mail = newMail(before);
+			Assert.Contains("のコンテンツへのトラックバックを受信しました。", mail);
+			Assert.Contains("タイトル: 言及した記事", mail);
+			Assert.Contains("ID: " + SitePreparation.Pinged, mail);
+		}
+
+		[Fact]
+		public void TrackBackPingFromAPageNotNamingTheItemIsRefusedAsSpam()
+		{
+			string[] before = mails();
+			// source.html names Pinged, not Older
+			Page page = ping(SitePreparation.Older, "source.html");
+			Assert.Contains("<error>1</error>", page.Body);
+			Assert.Contains("Trackback Spam Rejection", page.Body);
+			Assert.False(File.Exists(FileLayout.GetTrackBackFileName(SitePreparation.Older)));
+			Assert.Equal(before, mails());
+		}
+
+		/// <summary>
+		/// A browser that sends the content page as Referer, as when coming from it (form posts included).
+		/// </summary>
+		private static Browser fromContentPage(ItemID id)
+		{
+			Browser browser = new Browser();
+			HttpClient client = (HttpClient)typeof(Browser).GetField("client", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(browser);
+			client.DefaultRequestHeaders.Referrer = new Uri(Browser.Base + "Content.modf?id=" + id);
+			return browser;
+		}
+
+		[Fact]
+		public void MessageToAuthorIsMailedAndAnEmptyBodyIsRefused()
+		{
+			Browser browser = fromContentPage(SitePreparation.Message);
+			Page form = browser.Get("toauthor.aspx?id=" + SitePreparation.Message);
+			Assert.Contains("著者宛", form.Body);
+			string[] before = mails();
+
+			Page refused = browser.Submit(form, "ButtonB01", new Dictionary<string, string> { { "TextBoxA03", " " } });
+			Assert.Contains("本文に何も入力されていません。", refused.Body);
+			Assert.Equal(before, mails());
+
+			Page sent = browser.Submit(form, "ButtonB01", new Dictionary<string, string> {
+				{ "TextBoxA01", "読者" }, { "TextBoxA02", "reader@example.com" }, { "TextBoxA03", "感想をお送りします。" } });
+			Assert.Contains("メッセージの送信を完了しました。", sent.Body);
+			string mail = newMail(before);
+			Assert.Contains("のコンテンツにコメントが送信されました。", mail);
+			Assert.Contains("ID: " + SitePreparation.Message, mail);
+			Assert.Contains("感想をお送りします。", mail);
+		}
+
+		[Fact]
+		public void PicShowsTheResizedPictureWithItsSizeMenu()
+		{
+			Browser browser = new Browser();
+			string id = SitePreparation.Picture.ID;
+			string body = WebUtility.HtmlDecode(browser.Get("Pic.aspx?id=" + id + "&no=1&w=320").Body);
+			Assert.Contains("src=\"resize/" + id + "/320/photo.png\"", body);
+			Assert.Contains("<a href=\"Content.modf?id=" + id + "\">戻る</a>", body);
+			string link = "<a href=\"Pic.aspx?id=" + id + "&no=1&w=", ret = "&ret=Content.modf%3fid%3d" + id + "\">";
+			foreach (string w in new[] { "160", "320", "640" })
+				Assert.Contains(link + w + ret + "幅" + w + "</a>", body);
+			Assert.Contains(link + "800" + ret + "最大</a>", body);
+			Assert.Equal(HttpStatusCode.OK, browser.Get("resize/" + id + "/320/photo.png").Status);
+		}
+
+		[Fact]
+		public void MasterSignsInAndOut()
+		{
+			Browser browser = new Browser();
+			Assert.Contains("Login.aspx", browser.Get("Admin.aspx").Location);
+			Assert.Contains("の管理ページ", browser.SignIn("master", "magsite", "Admin.aspx").Body);
+			Assert.EndsWith("default.modf", browser.Get("AdminFn.aspx?fn=signout").Location);
+			Assert.Contains("Login.aspx", browser.Get("Admin.aspx").Location);
 		}
 	}
 }

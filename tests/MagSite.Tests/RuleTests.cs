@@ -78,7 +78,7 @@ namespace MagSite.Tests
 			Assert.False(ShortKeywordFinder.Replace(name, b));
 			Assert.True(ShortKeywordFinder.Replace(name + "x", a));
 			Assert.False(ShortKeywordFinder.IsShortKeyword(name));
-			ShortKeywordFinder.RemoveByKeyword(a);
+			ShortKeywordFinder.RemoveByKeyword(new FullKeyword(a.ToString()));
 			Assert.False(ShortKeywordFinder.IsShortKeyword(name + "x"));
 		}
 

@@ -135,9 +135,9 @@ namespace MagSite.Tests
 				if (m.Value.StartsWith("<textarea"))
 					all[name] = HttpUtility.HtmlDecode(m.Value.Substring(m.Value.IndexOf('>') + 1).TrimStart('\r', '\n'));
 				else if (m.Value.StartsWith("<select")) {
-					// the selected option, else the first; a list with no option is not sent
+					// the selected option, else a drop-down's first; a list box with none selected is not sent
 					Match option = Regex.Match(m.Value, "<option selected[^>]*>");
-					if (!option.Success)
+					if (!option.Success && !m.Value.Contains(" size="))
 						option = Regex.Match(m.Value, "<option [^>]*>");
 					if (option.Success)
 						all[name] = attribute(option.Value, "value");

@@ -1,5 +1,4 @@
 using System;
-using System.Configuration;
 using System.IO;
 using MagSiteLib;
 using Xunit;
@@ -9,8 +8,8 @@ using Xunit;
 namespace MagSite.Tests
 {
 	/// <summary>
-	/// The data folder of the whole test run: a new temporary folder, set as the library's
-	/// ExternalDocumentRootDirectory before any library class is touched.
+	/// The data folder of the whole test run, a new temporary folder. The library's default data folder
+	/// is the application's folder (HttpRuntime.AppDomainAppPath): in the test process, this folder.
 	/// </summary>
 	public static class TestData
 	{
@@ -18,21 +17,9 @@ namespace MagSite.Tests
 
 		static TestData()
 		{
-			Root = create();
-		}
-
-		private static string create()
-		{
-			string dir = Path.Combine(Path.GetTempPath(), "magsite-tests-" + Guid.NewGuid().ToString("N"));
-			Directory.CreateDirectory(dir);
-			string file = AppDomain.CurrentDomain.SetupInformation.ConfigurationFile;
-			Configuration config = ConfigurationManager.OpenMappedExeConfiguration(
-				new ExeConfigurationFileMap { ExeConfigFilename = file }, ConfigurationUserLevel.None);
-			config.AppSettings.Settings.Remove("ExternalDocumentRootDirectory");
-			config.AppSettings.Settings.Add("ExternalDocumentRootDirectory", dir);
-			config.Save();
-			ConfigurationManager.RefreshSection("appSettings");
-			return dir;
+			Root = Path.Combine(Path.GetTempPath(), "magsite-tests-" + Guid.NewGuid().ToString("N"));
+			Directory.CreateDirectory(Root);
+			AppDomain.CurrentDomain.SetData(".appPath", Root);
 		}
 
 		private static int counter;
