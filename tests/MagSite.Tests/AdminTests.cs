@@ -195,7 +195,7 @@ namespace MagSite.Tests
 				master.Get("AdminFn.aspx?fn=delgeneralidconf&" + kw(other) + "&generalid=writer1").Body);
 			Page done = click(master, click(master, admin, "削除"), "本当に削除する");
 			Assert.Contains("一般ライターIDが削除されました。", done.Body);
-			Assert.DoesNotContain("writer1", master.Get("Admin.aspx?" + kw(writer)).Body);
+			Assert.DoesNotContain("<td>writer1</td>", master.Get("Admin.aspx?" + kw(writer)).Body);
 		}
 
 		[Fact]

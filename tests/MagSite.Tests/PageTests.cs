@@ -4,7 +4,6 @@ using System.IO;
 using System.Linq;
 using System.Net;
 using System.Net.Http;
-using System.Reflection;
 using System.Text;
 using System.Xml;
 using MagSiteLib;
@@ -101,22 +100,11 @@ namespace MagSite.Tests
 			Assert.Equal(before, mails());
 		}
 
-		/// <summary>
-		/// A browser that sends the content page as Referer, as when coming from it (form posts included).
-		/// </summary>
-		private static Browser fromContentPage(ItemID id)
-		{
-			Browser browser = new Browser();
-			HttpClient client = (HttpClient)typeof(Browser).GetField("client", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(browser);
-			client.DefaultRequestHeaders.Referrer = new Uri(Browser.Base + "Content.modf?id=" + id);
-			return browser;
-		}
-
 		[Fact]
 		public void MessageToAuthorIsMailedAndAnEmptyBodyIsRefused()
 		{
-			Browser browser = fromContentPage(SitePreparation.Message);
-			Page form = browser.Get("toauthor.aspx?id=" + SitePreparation.Message);
+			Browser browser = new Browser();
+			Page form = browser.Get("toauthor.aspx?id=" + SitePreparation.Message, Browser.Base + "Content.modf?id=" + SitePreparation.Message);
 			Assert.Contains("著者宛", form.Body);
 			string[] before = mails();
 

@@ -22,7 +22,7 @@ namespace MagSite.Tests
 		private static FullKeyword keyword;
 		private static ItemID sending, editing;
 		private static int port;
-		private static string ok, ng, closed, p1, p2, sendingFile;
+		private static string ok, ng, closed, p1, p2;
 
 		/// <summary>
 		/// Makes this class's data before the site starts.
@@ -46,8 +46,6 @@ namespace MagSite.Tests
 			foreach (string url in new[] { ok, ng, closed })
 				item.AddWaitingTrackBackUrl(url);
 			item.Update();
-			// after the first HTTP request the test process loses its appSettings, so FileLayout is asked now
-			sendingFile = FileLayout.GetContentFileName(sending, keyword);
 
 			editing = TestData.Publish(new DateTime(2011, 6, 22, 10, 0, 0), keyword, "保留のある記事", EBodyType.PlaneText, "本文");
 			item = ItemListManager.ContentList.GetItem(editing);
@@ -98,7 +96,7 @@ namespace MagSite.Tests
 
 		private static Item read()
 		{
-			return new Item(delegate { return sendingFile; }, sending, keyword, delegate { });
+			return new Item(FileLayout.GetContentFileName, sending, keyword, delegate { });
 		}
 
 		private static string href(Page page, string text)
@@ -155,25 +153,15 @@ namespace MagSite.Tests
 			Page page = browser.Follow(browser.Get("AdminWrite.aspx?id=" + editing));
 			Assert.Contains("<option value=\"" + p1 + "\">", page.Body);
 
-			page = submit(browser, page, "ButtonResendPendingTrackBack", p1);
+			page = browser.Submit(page, "ButtonResendPendingTrackBack", new Dictionary<string, string> { { "ListboxPendingTrackBacks", p1 } });
 			Assert.Contains(p1, waiting(page));
 			Assert.DoesNotContain("<option value=\"" + p1 + "\">", page.Body);
 			Assert.Contains("<option value=\"" + p2 + "\">", page.Body);
 
-			page = submit(browser, page, "ButtonDeletePendingTrackBack", p2);
+			page = browser.Submit(page, "ButtonDeletePendingTrackBack", new Dictionary<string, string> { { "ListboxPendingTrackBacks", p2 } });
 			Assert.Contains("[" + p2 + "]をペンディングURLのリストから削除しました。", page.Body);
 			Assert.DoesNotContain("<option value=\"" + p2 + "\">", page.Body);
 			Assert.Contains(p1, waiting(page));
-		}
-
-		/// <summary>
-		/// Selects a pending URL and clicks the button. Empty list boxes are left out, as a browser does
-		/// (Browser.Submit would post them empty, which event validation refuses).
-		/// </summary>
-		private static Page submit(Browser browser, Page page, string button, string pending)
-		{
-			Page form = new Page { Url = page.Url, Body = Regex.Replace(page.Body, "<select [^>]*>\\s*</select>", "") };
-			return browser.Submit(form, button, new Dictionary<string, string> { { "ListboxPendingTrackBacks", pending } });
 		}
 
 		private static string waiting(Page page)

@@ -96,9 +96,12 @@ namespace MagSite.Tests
 			return send(request);
 		}
 
-		public Page Post(string path, HttpContent content)
+		public Page Post(string path, HttpContent content, string referer = null)
 		{
-			return send(new HttpRequestMessage(HttpMethod.Post, Base + path) { Content = content });
+			HttpRequestMessage request = new HttpRequestMessage(HttpMethod.Post, Base + path) { Content = content };
+			if (referer != null)
+				request.Headers.Referrer = new Uri(referer);
+			return send(request);
 		}
 
 		private Page send(HttpRequestMessage request)
@@ -160,7 +163,7 @@ namespace MagSite.Tests
 				multipart.Add(new ByteArrayContent(file), fileField, fileName);
 				content = multipart;
 			}
-			return Post(page.Url.Substring(Base.Length), content);
+			return Post(page.Url.Substring(Base.Length), content, page.Url);
 		}
 
 		private static string attribute(string tag, string name)

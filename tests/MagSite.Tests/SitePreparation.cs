@@ -11,18 +11,15 @@ namespace MagSite.Tests
 	/// </summary>
 	public static class SitePreparation
 	{
-		public static FullKeyword Keyword, Child;
-		public static ItemID Older, Newer, Picture, Message, Edit, Deleted, Pinged, Categorized;
+		public static FullKeyword Keyword;
+		public static ItemID Older, Picture, Message, Pinged, Categorized;
 
 		public static void Prepare()
 		{
 			Keyword = TestData.NewKeyword("site");
-			Child = TestData.Child(Keyword, "child");
 			Older = TestData.Publish(new DateTime(2011, 1, 1, 9, 0, 0), Keyword, "古い記事", EBodyType.PlaneText, "古い本文");
-			Newer = TestData.Publish(new DateTime(2011, 1, 2, 9, 0, 0), Child, "新しい記事", EBodyType.PlaneText, "新しい本文");
+			TestData.Publish(new DateTime(2011, 1, 2, 9, 0, 0), TestData.Child(Keyword, "child"), "新しい記事", EBodyType.PlaneText, "新しい本文");
 			Message = TestData.Publish(new DateTime(2011, 1, 3, 9, 0, 0), Keyword, "著者宛", EBodyType.PlaneText, "本文");
-			Edit = TestData.Publish(new DateTime(2011, 1, 4, 9, 0, 0), Keyword, "編集する記事", EBodyType.MagML, "編集前の本文");
-			Deleted = TestData.Publish(new DateTime(2011, 1, 5, 9, 0, 0), Keyword, "消す記事", EBodyType.PlaneText, "消す本文");
 			Pinged = TestData.Publish(new DateTime(2011, 1, 6, 9, 0, 0), Keyword, "TB対象", EBodyType.PlaneText, "TB本文");
 
 			Picture = new ItemID(new DateTime(2011, 1, 7, 9, 0, 0));

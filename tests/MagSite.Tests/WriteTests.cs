@@ -58,8 +58,7 @@ namespace MagSite.Tests
 		}
 
 		/// <summary>
-		/// A file in the data folder. (FileLayout can't be used here: once System.Web's HttpUtility has run
-		/// in this process, the appSettings no longer hold the data folder.)
+		/// A file in the data folder.
 		/// </summary>
 		private static string data(params string[] parts)
 		{
@@ -69,20 +68,6 @@ namespace MagSite.Tests
 		private static string draftFile(Page page, FullKeyword keyword)
 		{
 			return data("drafts", idOf(page).ID + "_" + keyword + ".xml");
-		}
-
-		/// <summary>
-		/// Browser.Submit, sending each select's selected option (Submit takes the first option when
-		/// the selected one is not first) and leaving out the selects that have no option (a browser
-		/// sends nothing for them; the empty value Submit sends fails the page's event validation).
-		/// </summary>
-		private static Page submit(Browser browser, Page page, string button, Dictionary<string, string> fields, string fileName = null, byte[] file = null)
-		{
-			foreach (Match m in Regex.Matches(page.Body, "<select [^>]*name=\"(\\w+)\"[^>]*>(?:(?!</select>).)*?<option selected=\"selected\" value=\"([^\"]*)\"", RegexOptions.Singleline))
-				if (!fields.ContainsKey(m.Groups[1].Value))
-					fields[m.Groups[1].Value] = HttpUtility.HtmlDecode(m.Groups[2].Value);
-			Page form = new Page { Url = page.Url, Body = Regex.Replace(page.Body, "<select [^>]*>\\s*</select>", "") };
-			return browser.Submit(form, button, fields, file == null ? null : "FileUpload", fileName, file);
 		}
 
 		private static ItemID idOf(Page page)
@@ -113,7 +98,7 @@ namespace MagSite.Tests
 			Page page = browser.Get(url);
 			Assert.Contains("空欄にした場合: <strong>親の設定題</strong>", page.Body);
 
-			page = submit(browser, page, "ButtonSubmit", fields("TextBoxTitle", "子の設定題"));
+			page = browser.Submit(page, "ButtonSubmit", fields("TextBoxTitle", "子の設定題"));
 			Assert.Contains("AdminFn.aspx?msg=", page.Location);
 			Assert.Contains("<title>子の設定題</title>", File.ReadAllText(data("secdef", defChild + ".xml")));
 			Assert.Equal("子の設定題", browser.Get(url).Field("TextBoxTitle"));
@@ -127,7 +112,7 @@ namespace MagSite.Tests
 			string file = draftFile(page, write);
 			Assert.True(File.Exists(file));
 
-			page = submit(browser, page, "ButtonPreview", fields("TextBoxTitle", "下書きの題", "TextBoxBody", "$$b bold"));
+			page = browser.Submit(page, "ButtonPreview", fields("TextBoxTitle", "下書きの題", "TextBoxBody", "$$b bold"));
 			Assert.Contains("<b>bold</b>", page.Body);
 			Assert.Contains("<subject>下書きの題</subject>", File.ReadAllText(file));
 		}
@@ -137,11 +122,11 @@ namespace MagSite.Tests
 		{
 			Browser browser = Browser.Master();
 			Page page = newDraft(browser, publish);
-			page = submit(browser, page, "ButtonWrite", fields("TextBoxTitle", "公開する題", "TextBoxBody", "$$nosuch text"));
+			page = browser.Submit(page, "ButtonWrite", fields("TextBoxTitle", "公開する題", "TextBoxBody", "$$nosuch text"));
 			Assert.Contains("MagMLの記述エラーが検出されました", page.Body);
 			Assert.DoesNotContain("利用期間が終了しています", page.Body);
 
-			page = submit(browser, page, "ButtonWrite", fields("TextBoxBody", "$$b 公開する本文"));
+			page = browser.Submit(page, "ButtonWrite", fields("TextBoxBody", "$$b 公開する本文"));
 			Assert.Contains("利用期間が終了しています", page.Body);
 			Assert.Null(page.Location);
 			Assert.True(File.Exists(draftFile(page, publish)));
@@ -154,7 +139,7 @@ namespace MagSite.Tests
 			Browser browser = Browser.Master();
 			Page page = newDraft(browser, write);
 			string file = draftFile(page, write);
-			page = submit(browser, page, "ButtonDispose", fields());
+			page = browser.Submit(page, "ButtonDispose", fields());
 			Assert.Contains("Admin.aspx?kw=", page.Location);
 			Assert.False(File.Exists(file));
 		}
@@ -178,7 +163,7 @@ namespace MagSite.Tests
 			Browser browser = Browser.Master();
 			Page page = newDraft(browser, write);
 			ItemID id = idOf(page);
-			page = submit(browser, page, "ButtonSendFile", fields("TextBoxFileTitle", "写真"), "wide.png", picture(400, 100, ImageFormat.Png));
+			page = browser.Submit(page, "ButtonSendFile", fields("TextBoxFileTitle", "写真"), "FileUpload", "wide.png", picture(400, 100, ImageFormat.Png));
 			Assert.Contains(">[1] 写真 (wide.png)</option>", page.Body);
 			Assert.True(File.Exists(data("attach", id.ID, "wide.png")));
 			Assert.True(File.Exists(data("resize", id.ID, "160", "wide.png")));
@@ -186,14 +171,14 @@ namespace MagSite.Tests
 			Assert.False(Directory.Exists(data("resize", id.ID, "640")));
 
 			// BMP は PNG として保存される
-			page = submit(browser, page, "ButtonSendFile", fields("TextBoxFileTitle", "図"), "small.bmp", picture(100, 50, ImageFormat.Bmp));
+			page = browser.Submit(page, "ButtonSendFile", fields("TextBoxFileTitle", "図"), "FileUpload", "small.bmp", picture(100, 50, ImageFormat.Bmp));
 			Assert.Contains(">[2] 図 (small.png)</option>", page.Body);
 			Assert.Equal(0x89, File.ReadAllBytes(data("attach", id.ID, "small.png"))[0]);
 
-			page = submit(browser, page, "ButtonChangeNameOfFile", fields("ListBoxFiles", "[1] 写真 (wide.png)", "TextBoxFileNewName", "風景"));
+			page = browser.Submit(page, "ButtonChangeNameOfFile", fields("ListBoxFiles", "[1] 写真 (wide.png)", "TextBoxFileNewName", "風景"));
 			Assert.Contains(">[1] 風景 (wide.png)</option>", page.Body);
 
-			page = submit(browser, page, "ButtonFileDelete", fields("ListBoxFiles", "[1] 風景 (wide.png)"));
+			page = browser.Submit(page, "ButtonFileDelete", fields("ListBoxFiles", "[1] 風景 (wide.png)"));
 			Assert.DoesNotContain("(wide.png)</option>", page.Body);
 			Assert.False(File.Exists(data("attach", id.ID, "wide.png")));
 		}
@@ -203,11 +188,11 @@ namespace MagSite.Tests
 		{
 			Browser browser = Browser.Master();
 			Page page = newDraft(browser, write);
-			page = submit(browser, page, "ButtonToXhtml", fields("TextBoxBody", "$$b 太字"));
+			page = browser.Submit(page, "ButtonToXhtml", fields("TextBoxBody", "$$b 太字"));
 			Assert.Contains("<b>太字</b>", bodyText(page));
 			Assert.Contains("<option selected=\"selected\" value=\"XHTML\">", page.Body);
 
-			page = submit(browser, page, "ButtonToXhtml", fields("DropDownListBodyType", "PlaneText", "TextBoxBody", "一行目\r\n二行目"));
+			page = browser.Submit(page, "ButtonToXhtml", fields("DropDownListBodyType", "PlaneText", "TextBoxBody", "一行目\r\n二行目"));
 			string body = bodyText(page);
 			Assert.StartsWith("<div", body);
 			Assert.Contains("<p>一行目</p>", body);
@@ -220,7 +205,7 @@ namespace MagSite.Tests
 		{
 			Browser browser = Browser.Master();
 			Page page = newDraft(browser, write);
-			page = submit(browser, page, "ButtonFixParams", fields("TextBoxBody",
+			page = browser.Submit(page, "ButtonFixParams", fields("TextBoxBody",
 				"$$asin see 9784774134902 (new)\r\n$$ref see 20090101123000 here\r\n$$asin 9784774134902"));
 			Assert.Equal("$$asin 9784774134902\n$$ref 20090101123000 here\n$$asin 9784774134902\n", bodyText(page).Replace("\r\n", "\n"));
 		}
@@ -230,17 +215,17 @@ namespace MagSite.Tests
 		{
 			Browser browser = Browser.Master();
 			Page page = newDraft(browser, search);
-			page = submit(browser, page, "ButtonPeruSearchKW", fields("DropDownListPeruSearchIndex", "All", "TextBoxPeruSearchKeyword", "garden"));
+			page = browser.Submit(page, "ButtonPeruSearchKW", fields("DropDownListPeruSearchIndex", "All", "TextBoxPeruSearchKeyword", "garden"));
 			Assert.Contains("TotalResults: 13 TotalPages: 2", page.Body);
 			Assert.Contains("javascript:searchNav(2)", page.Body);
 			Assert.Contains("Garden Notes: Growing Herbs at Home", page.Body);
 			Assert.DoesNotContain("Garden Builder Deluxe", page.Body);
 
-			page = submit(browser, page, "ButtonPeruSearchContinue", fields("TextBoxCurrentSearchPage", "2"));
+			page = browser.Submit(page, "ButtonPeruSearchContinue", fields("TextBoxCurrentSearchPage", "2"));
 			Assert.Contains("Garden Builder Deluxe", page.Body);
 			Assert.DoesNotContain("Growing Herbs", page.Body);
 
-			page = submit(browser, page, "ButtonPeruSearchKW", fields("TextBoxPeruSearchKeyword", "nosuchproduct"));
+			page = browser.Submit(page, "ButtonPeruSearchKW", fields("TextBoxPeruSearchKeyword", "nosuchproduct"));
 			Assert.Contains("TotalResults: 0", page.Body);
 		}
 
@@ -249,7 +234,7 @@ namespace MagSite.Tests
 		{
 			Browser browser = Browser.Master();
 			Page page = newDraft(browser, search);
-			page = submit(browser, page, "ButtonPreview", fields("TextBoxTitle", "パン", "TextBoxBody", "$$asinr 4990000129"));
+			page = browser.Submit(page, "ButtonPreview", fields("TextBoxTitle", "パン", "TextBoxBody", "$$asinr 4990000129"));
 			Assert.Contains("<additionalTitle>A Beginner's Guide to Bread Baking</additionalTitle>",
 				File.ReadAllText(draftFile(page, search)));
 		}
