@@ -20,7 +20,7 @@ namespace MagSite.Tests
 		/// <summary>
 		/// Makes this class's data before the site starts.
 		/// </summary>
-		public static void Prepare()
+		internal static void Prepare()
 		{
 			listed = TestData.NewKeyword("adm");
 			listedChild = TestData.Child(listed, "sub");

@@ -27,7 +27,7 @@ namespace MagSite.Tests
 		/// <summary>
 		/// Makes this class's data before the site starts.
 		/// </summary>
-		public static void Prepare()
+		internal static void Prepare()
 		{
 			keyword = TestData.NewKeyword("send");
 			RawSectionDef raw = SectionDefManager.GetSectionDef(keyword).GetRawSectionDef();

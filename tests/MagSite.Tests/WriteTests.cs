@@ -22,7 +22,7 @@ namespace MagSite.Tests
 		/// <summary>
 		/// Makes this class's data before the site starts.
 		/// </summary>
-		public static void Prepare()
+		internal static void Prepare()
 		{
 			defParent = TestData.NewKeyword("def");
 			RawSectionDef raw = SectionDefManager.GetSectionDef(defParent).GetRawSectionDef();
