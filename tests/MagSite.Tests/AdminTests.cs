@@ -85,6 +85,8 @@ namespace MagSite.Tests
 			Assert.Contains("子キーワードを持つキーワードは削除できません。", body);
 			Assert.Contains("一般ライターIDの追加", body);
 			Assert.DoesNotContain("特殊な管理用", body);
+			// well-formed XHTML
+			new System.Xml.XmlDocument().Load(System.Xml.XmlReader.Create(new StringReader(body), new System.Xml.XmlReaderSettings { DtdProcessing = System.Xml.DtdProcessing.Ignore }));
 
 			string root = master.Get("Admin.aspx?kw=-").Body;
 			Assert.Contains("AdminFn.aspx?fn=fillShortKW", root);

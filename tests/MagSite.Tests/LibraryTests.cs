@@ -119,5 +119,27 @@ namespace MagSite.Tests
 			Assert.DoesNotContain(">" + child + "<", File.ReadAllText(root));
 			Assert.Contains(">" + keyword + "<", File.ReadAllText(root));
 		}
+		[Fact]
+		public void AttachedFilesGoWithTheItemWhenDuplicatedMovedAndRemoved()
+		{
+			ItemID id = new ItemID(new DateTime(2009, 6, 1, 0, 0, 0));
+			File.WriteAllText(FileLayout.GetAttachedFileName(id, "a.txt"), "old");
+			Directory.CreateDirectory(Path.Combine(FileLayout.GetResizeCacheDirectoryNameWithoutMkDir(id), "160"));
+			ItemID dup = id.ToDuplicatedDraftItemID();
+			ItemFileManager.CopyAttachedFiles(id, dup);
+			File.WriteAllText(FileLayout.GetAttachedFileName(dup, "a.txt"), "new");
+			Assert.True(Directory.Exists(Path.Combine(FileLayout.GetResizeCacheDirectoryNameWithoutMkDir(dup), "160")));
+
+			// as on writing (ReplaceItemWithDuplicatedDraftItem): the draft's files move to the item, its old ones become the backup
+			ItemFileManager.MoveAttachedFiles(dup, id);
+			Assert.Equal("new", File.ReadAllText(FileLayout.GetAttachedFileName(id, "a.txt")));
+			Assert.Equal("old", File.ReadAllText(Path.Combine(FileLayout.GetAttachedDirectoryNameForBackupWithoutMkDir(id), "a.txt")));
+			Assert.False(Directory.Exists(FileLayout.GetAttachedDirectoryNameWithoutMkDir(dup)));
+
+			ItemFileManager.RemoveAttachedFiles(id);
+			Assert.False(Directory.Exists(FileLayout.GetAttachedDirectoryNameWithoutMkDir(id)));
+			Assert.False(Directory.Exists(FileLayout.GetAttachedDirectoryNameForBackupWithoutMkDir(id)));
+			Assert.False(Directory.Exists(FileLayout.GetResizeCacheDirectoryNameWithoutMkDir(id)));
+		}
 	}
 }
