@@ -26,7 +26,8 @@ namespace MagSiteLib
 			if (!File.Exists(fileName))
 				return;
 			XmlDocument doc = new XmlDocument();
-			doc.Load(fileName);
+			using (FileStream stream = File.OpenRead(fileName))
+				doc.Load(stream);
 			foreach (XmlElement e in doc.GetElementsByTagName("target", ns))
 				counts[fromString(e.InnerText)] = int.Parse(e.GetAttribute("count"));
 		}

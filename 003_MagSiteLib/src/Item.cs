@@ -318,7 +318,8 @@ namespace MagSiteLib
 		{
 			XmlDocument doc = new XmlDocument();
 			doc.PreserveWhitespace = true;
-			doc.Load(fileName);
+			using (FileStream stream = File.OpenRead(fileName))
+				doc.Load(stream);
 			foreach (XmlElement e in doc.DocumentElement.ChildNodes.OfType<XmlElement>()) {
 				switch (e.LocalName) {
 					case "subject": subject = e.InnerText; break;

@@ -44,7 +44,8 @@ namespace MagSiteLib
 			string fileName = FileLayout.GetSectionDefFileName(keyword);
 			if (File.Exists(fileName)) {
 				XmlDocument doc = new XmlDocument();
-				doc.Load(fileName);
+				using (FileStream stream = File.OpenRead(fileName))
+					doc.Load(stream);
 				load(doc);
 			}
 		}

@@ -23,7 +23,8 @@ namespace MagSiteLib
 				return records;
 			XmlDocument doc = new XmlDocument();
 			doc.PreserveWhitespace = true;
-			doc.Load(fileName);
+			using (FileStream stream = File.OpenRead(fileName))
+				doc.Load(stream);
 			foreach (XmlElement e in doc.GetElementsByTagName("trackBack", ns)) {
 				records.Add(new TrackBackRecord(itemID, e["title", ns].InnerText, e["excerpt", ns].InnerText, e["url", ns].InnerText,
 					e["siteName", ns].InnerText, IPAddress.Parse(e["ipAddress", ns].InnerText),

@@ -62,6 +62,22 @@ namespace MagSite.Tests
 		}
 
 		[Fact]
+		public void KeywordWithMarkKeepsDraftAndSettingsAcrossReload()
+		{
+			FullKeyword keyword = TestData.NewKeyword("Wi-Fi");
+			RawSectionDef raw = SectionDefManager.GetSectionDef(keyword).GetRawSectionDef();
+			raw.Title = "無線";
+			raw.Update();
+			ItemID draft = DraftManager.ReserveDraftID(keyword);
+			Assert.Equal(keyword, GeneralContentsHandler.GetItem(draft).Keyword);
+
+			SectionDefManager.Reset();
+			ItemListManager.Reset();
+			Assert.Equal("無線", SectionDefManager.GetSectionDef(keyword).Title);
+			Assert.Equal(new[] { draft }, DraftManager.GetList(keyword));
+		}
+
+		[Fact]
 		public void LinksSurviveAReload()
 		{
 			FullKeyword keyword = TestData.NewKeyword("links");
