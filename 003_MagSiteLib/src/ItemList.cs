@@ -112,7 +112,7 @@ namespace MagSiteLib
                 keywordList.Remove(itemID);
 
                 // 表示項目ハッシュから削除
-                Hashtable keywordTable = (Hashtable)keywordBasedList[keyword];
+                Hashtable keywordTable = keyword == null ? null : (Hashtable)keywordBasedList[keyword];
                 // A null keyword or an unknown keyword has no table, so the per-keyword step is
                 // skipped.
                 if (keywordTable != null) {
@@ -137,7 +137,8 @@ namespace MagSiteLib
         {
             lock (this) {
                 // Called by Item when its keyword changes; the ID is moved out of the old
-                // keyword's table and into the new one's.
+                // keyword's table and into the new one's, and its keyword entry follows.
+                keywordList[itemID] = newKeyword;
                 Hashtable oldTable = (Hashtable)keywordBasedList[oldKeyword];
                 if (oldTable != null) {
                     oldTable.Remove(itemID);
@@ -319,11 +320,15 @@ namespace MagSiteLib
             DateLimitCheck();
 
             lock (this) {
+                // GetItem returns Item.DummyItem for an unknown ID, so an unknown ID is refused
+                // before the attachments are moved.
+                if (!IsExist(normalItemID)) {
+                    throw new InvalidOperationException(normalItemID.ID + "は存在しないアイテムIDです。");
+                }
+
                 Item duplicatedDraftItem = DraftManager.GetItem(duplicatedDraftItemID);
                 ItemFileManager.MoveAttachedFiles(duplicatedDraftItemID, normalItemID);
 
-                // GetItem returns Item.DummyItem for an unknown ID, and that dummy would then be
-                // locked and updated.
                 Item normalItem = GetItem(normalItemID);
 
                 // Holding the item's lock keeps other users of this item from seeing a
@@ -774,9 +779,8 @@ namespace MagSiteLib
 
                 ArrayList keysRemoved = new ArrayList();
                 foreach (ItemID key in keywordList.Keys) {
-                    // This compares references, so only entries holding this same FullKeyword
-                    // instance are removed, not equal copies.
-                    if (keywordList[key] == keyword) {
+                    // Compared by value: the caller's keyword is not the instance stored here.
+                    if (keyword.Equals(keywordList[key])) {
                         keysRemoved.Add(key);
                     }
                 }

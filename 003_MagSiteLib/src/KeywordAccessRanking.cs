@@ -45,7 +45,9 @@ namespace MagSiteLib
 				else
 				{
 					// Dated names hold a yyyyMMddHHmmss stamp, one separator, then the keyword;
-					// unparsable stamps are skipped.
+					// names too short for that and unparsable stamps are skipped.
+					if (fileName.Length < 15)
+						continue;
 					string datestr = fileName.Substring(0, 14);
 
 					try

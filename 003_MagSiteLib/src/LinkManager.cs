@@ -136,12 +136,18 @@ namespace MagSiteLib
 
 		public LinkEnumerator GetEnumerator()
 		{
-			return new LinkEnumerator(linkItemList);
+			lock (this)
+			{
+				return new LinkEnumerator(linkItemList);
+			}
 		}
 
 		public void Add(string url, string description)
 		{
-			linkItemList.Add(new LinkItem(url, description));
+			lock (this)
+			{
+				linkItemList.Add(new LinkItem(url, description));
+			}
 		}
 
 		public string this[string url]

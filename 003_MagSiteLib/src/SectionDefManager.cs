@@ -60,20 +60,23 @@ namespace MagSiteLib
 		}
 
 		/// <summary>
-		/// Reads the table without a lock; excludes the NoKeyword defaults entry.
+		/// Excludes the NoKeyword defaults entry.
 		/// </summary>
 		public static FullKeyword[] GetKeywordsInSectionDefs()
 		{
-			ArrayList list = new ArrayList();
-			foreach ( FullKeyword keyword in table.Keys )
+			lock(typeof(SectionDefManager))
 			{
-				if ( !keyword.IsNoKeyword() )
+				ArrayList list = new ArrayList();
+				foreach ( FullKeyword keyword in table.Keys )
 				{
-					// NoKeyword以外のものを取り出す。
-					list.Add(keyword);
+					if ( !keyword.IsNoKeyword() )
+					{
+						// NoKeyword以外のものを取り出す。
+						list.Add(keyword);
+					}
 				}
+				return (FullKeyword[])list.ToArray(typeof(FullKeyword));
 			}
-			return (FullKeyword[])list.ToArray(typeof(FullKeyword));
 		}
 		
 

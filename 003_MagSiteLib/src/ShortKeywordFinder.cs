@@ -14,9 +14,7 @@ namespace MagSiteLib
 		static Hashtable table=new Hashtable();
 		public static void Reset()
 		{
-			// Takes the SectionDefManager lock, not this class's lock, so Reset does not exclude
-			// the other methods here.
-			lock(typeof(SectionDefManager))
+			lock(typeof(ShortKeywordFinder))
 			{
 				table = new Hashtable();
 			}
@@ -62,22 +60,25 @@ namespace MagSiteLib
 		}
 
 		/// <summary>
-		/// Runs without a lock and throws when no alias maps to the keyword; returns after the
-		/// first match, which leaves the enumeration before the changed table is read again.
+		/// Throws when no alias maps to the keyword; returns after the first match, which leaves
+		/// the enumeration before the changed table is read again.
 		/// </summary>
 		public static void RemoveByKeyword(FullKeyword fullkeyword)
 		{
-			foreach ( string oneKey in table.Keys )
+			lock(typeof(ShortKeywordFinder))
 			{
-				// Compares by value with Equals, as Replace does: the caller's keyword is never the
-				// instance stored here.
-				if ( table[oneKey].Equals(fullkeyword) )
+				foreach ( string oneKey in table.Keys )
 				{
-					table.Remove(oneKey);
-					return;
+					// Compares by value with Equals, as Replace does: the caller's keyword is never the
+					// instance stored here.
+					if ( table[oneKey].Equals(fullkeyword) )
+					{
+						table.Remove(oneKey);
+						return;
+					}
 				}
+				throw new ApplicationException("ShortKeywordFinderに存在しないキーワードの削除がリクエストされ巻いた。");
 			}
-			throw new ApplicationException("ShortKeywordFinderに存在しないキーワードの削除がリクエストされ巻いた。");
 		}
 
 		public static bool Replace(string shortKeyword, FullKeyword fullkeyword)

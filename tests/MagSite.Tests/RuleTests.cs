@@ -1,5 +1,6 @@
 using System;
 using System.Drawing;
+using System.IO;
 using MagSiteLib;
 using Xunit;
 
@@ -147,6 +148,29 @@ namespace MagSite.Tests
 			Assert.Equal(a, ItemListManager.ContentList.GetPrevItemIDByKeyword(b, top));
 			Assert.True(ItemListManager.ContentList.GetNextItemIDByKeyword(c, top).IsNoItem());
 			Assert.True(ItemListManager.ContentList.GetPrevItemIDByKeyword(a, top).IsNoItem());
+		}
+
+		[Fact]
+		public void ItemListRemovesAnItemWhoseKeywordChangedAndOneWithoutKeyword()
+		{
+			FullKeyword from = TestData.NewKeyword("from");
+			FullKeyword to = TestData.NewKeyword("to");
+			ItemID moved = TestData.Publish(new DateTime(2013, 1, 1, 0, 0, 0), from, "移る", EBodyType.PlaneText, "本文");
+			ItemID template = TestData.Publish(new DateTime(2013, 1, 2, 0, 0, 0), to, "型", EBodyType.PlaneText, "本文");
+			// as ReplaceItemWithDuplicatedDraftItem writes a draft of another keyword over the item
+			Item item = ItemListManager.ContentList.GetItem(moved);
+			item.CopyFrom(ItemListManager.ContentList.GetItem(template));
+			item.Update();
+			Assert.Equal(to, ItemListManager.ContentList.GetFullKeyword(moved));
+			ItemListManager.ContentList.Remove(moved);
+			Assert.False(File.Exists(FileLayout.GetContentFileName(moved, to)));
+
+			// an item file whose name has no keyword
+			ItemID bare = new ItemID(new DateTime(2013, 1, 3, 0, 0, 0));
+			File.WriteAllText(FileLayout.GetContentFileName(bare, null), "<item/>");
+			ItemListManager.Reset();
+			ItemListManager.ContentList.Remove(bare);
+			Assert.False(ItemListManager.ContentList.IsExist(bare));
 		}
 
 		[Fact]
