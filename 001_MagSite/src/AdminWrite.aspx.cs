@@ -158,9 +158,12 @@ namespace MagSite
         {
             get
             {
-                return handlingItemID.IsDuplicatedDraftItemID();
+                return handlingItemID.IsDuplicatedDraftItemID() || revisionWritten;
             }
         }
+
+        // 書き込みでhandlingItemIDを消した後も、更新だったことをメールに伝える
+        private bool revisionWritten = false;
 
         // Preview related methods
 
@@ -256,15 +259,14 @@ namespace MagSite
         }
 
         /// <summary>
-        /// Ranges are checked field by field only; a combination such as 31 February passes here
-        /// and is rejected by the DateTime constructor with ArgumentOutOfRangeException, not
-        /// FormatException.
+        /// Ranges are checked field by field; the day is checked against the days of the given
+        /// month, so 31 February is a FormatException too.
         /// </summary>
         private DateTime getDateTime()
         {
             int year = getIntegerValue(TextBoxYear.Text, 2, 9999, "年");
             int month = getIntegerValue(TextBoxMonth.Text, 1, 12, "月");
-            int day = getIntegerValue(TextBoxDay.Text, 1, 31, "日");
+            int day = getIntegerValue(TextBoxDay.Text, 1, DateTime.DaysInMonth(year, month), "日");
             int hour = getIntegerValue(TextBoxHour.Text, 0, 23, "時");
             int minute = getIntegerValue(TextBoxMinute.Text, 0, 59, "分");
             int second = getIntegerValue(TextBoxSecond.Text, 0, 59, "秒");
@@ -359,9 +361,9 @@ namespace MagSite
             {
                 if (isInvalidChar(ch))
                 {
-                    // The position printed is the current length of the message buffer, not the
-                    // index in the input, which is why the message calls the counts approximate.
-                    errorMessages.AppendFormat("{0,1}文字目の{1,8:x4}を半角空白文字に置き換えました。\r\n", errorMessages.Length, (int)ch);
+                    // The position printed counts UTF-16 code units from 1, which is why the message
+                    // calls the counts approximate.
+                    errorMessages.AppendFormat("{0,1}文字目の{1,8:x4}を半角空白文字に置き換えました。\r\n", sb.Length + 1, (int)ch);
                     sb.Append(' ');
                 }
                 else
@@ -841,6 +843,9 @@ namespace MagSite
                 // コンテンツの修正の場合には、作成中コンテンツ用の場所に一度複製する。
                 ItemID duplicatedItemID = handlingItemID.ToDuplicatedDraftItemID();
 
+                // 作成中コンテンツを消す前に変更権限を確認する
+                Authorization.ConfirmAccessPermission(User.Identity.Name, ItemListManager.ContentList.GetItem(handlingItemID).Keyword);
+
                 // 既に作成中のコンテンツがあれば削除する
                 if (DraftManager.IsExist(duplicatedItemID))
                 {
@@ -989,6 +994,7 @@ namespace MagSite
 
                     ItemListManager.ContentList.ReplaceItemWithDuplicatedDraftItem(handlingItemID, targetItemID);
                     handlingItemID = ItemID.NoItem;
+                    revisionWritten = true;
 
                     sendAdministrator(targetItemID);
 
@@ -1124,8 +1130,8 @@ namespace MagSite
             StringBuilder body = new StringBuilder();
 
             body.Append(sectionDef.Title);
-            // Both mails are sent after handlingItemID is cleared, so editMode reads NoItem here,
-            // not the duplicated-draft ID.
+            // Both mails are sent after handlingItemID is cleared; editMode then reads
+            // revisionWritten.
             if (editMode)
             {
                 body.Append("のコンテンツが更新されました。\r\n");
@@ -1465,9 +1471,12 @@ namespace MagSite
             }
             sb.Append("<p>");
 
-            // Unlike peruSearch, this parses without a fallback, so a non-numeric page box throws
-            // here.
-            int currentPage = int.Parse(TextBoxCurrentSearchPage.Text);
+            // As in peruSearch, a non-numeric page box counts as page 1.
+            int currentPage;
+            if (!int.TryParse(TextBoxCurrentSearchPage.Text, out currentPage))
+            {
+                currentPage = 1;
+            }
 
             int from = Math.Max(1, currentPage - 5);
             int to = Math.Min(totalPages, currentPage + 5);

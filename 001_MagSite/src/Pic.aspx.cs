@@ -82,7 +82,7 @@ namespace MagSite
 							gotoUrl = @"Content.modf?id=" + item.ItemID;
 						}
 					}
-					if( gotoUrl != string.Empty && gotoUrl.IndexOf('/') < 0 && gotoUrl.IndexOf('<') < 0 )
+					if( gotoUrl != string.Empty && gotoUrl.IndexOf('/') < 0 && gotoUrl.IndexOf('<') < 0 && gotoUrl.IndexOf(':') < 0 )
 					{
 						p.WriteText("[");
 						p.WriteAText(gotoUrl,"戻る");

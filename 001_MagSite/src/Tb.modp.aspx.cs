@@ -21,6 +21,9 @@ namespace MagSite
 		protected DefaultProfile Profile{ get{ return (DefaultProfile)Context.Profile; } }
 		protected HttpApplication ApplicationInstance{ get{ return Context.ApplicationInstance; } }
 
+		// 言及元ページは先頭からこの文字数(ISO-8859-1なのでバイト数)までを読む
+		private const int  maxSourceLength = 1024 * 1024;
+
 		private const string  spamRejectMessage = @"Trackback Spam Rejection: Your trackback may not include URL for our contents, so your request was rejected. 送信されたトラックバックには、対象となったコンテンツへのURLを検出できませんでした。そのため、リクエストはリジェクトされました。対象となったコンテンツへの参照(URL)を持たないURLからのリクエストはトラックバック スパムと見なし、受け付けない運用を行っています。";
 
 		private string  getContentUrl()
@@ -159,7 +162,8 @@ namespace MagSite
 						   System.Text.Encoding.GetEncoding("ISO-8859-1")
 						   ) )
 				{
-					string  content = sr.ReadToEnd();
+					char[]  buffer = new char[maxSourceLength];
+					string  content = new string(buffer, 0, sr.ReadBlock(buffer, 0, buffer.Length));
 					spamFound = ( content.IndexOf( itemID.ID ) < 0 );
 				}
 			}

@@ -134,6 +134,7 @@ namespace MagSite.Tests
 				Assert.Contains(link + w + ret + "幅" + w + "</a>", body);
 			Assert.Contains(link + "800" + ret + "最大</a>", body);
 			Assert.Equal(HttpStatusCode.OK, browser.Get("resize/" + id + "/320/photo.png").Status);
+			Assert.DoesNotContain("href=\"javascript:", browser.Get("Pic.aspx?id=" + id + "&no=1&ret=javascript:history.back()").Body);
 		}
 
 		[Fact]

@@ -115,6 +115,9 @@ namespace MagSite.Tests
 			page = browser.Submit(page, "ButtonPreview", fields("TextBoxTitle", "下書きの題", "TextBoxBody", "$$b bold"));
 			Assert.Contains("<b>bold</b>", page.Body);
 			Assert.Contains("<subject>下書きの題</subject>", File.ReadAllText(file));
+
+			page = browser.Submit(page, "ButtonPreview", fields("TextBoxMonth", "6", "TextBoxDay", "31"));
+			Assert.Contains("日は1以上、30以下の整数でなければなりません。", page.Body);
 		}
 
 		[Fact]
@@ -154,7 +157,20 @@ namespace MagSite.Tests
 			page = browser.Follow(page);
 			Assert.Equal("直す記事", page.Field("TextBoxTitle"));
 			Assert.Equal("$$b 直す本文", bodyText(page));
-			Assert.True(File.Exists(data("drafts", "70100601120000_" + edit + ".xml")));
+			string file = data("drafts", "70100601120000_" + edit + ".xml");
+			Assert.True(File.Exists(file));
+
+			// 権限のないユーザーが開いても、書きかけの複製ドラフトは残る
+			browser.Submit(page, "ButtonPreview", fields("TextBoxTitle", "直しかけ"));
+			string masterFile = FileLayout.GetAuthMasterFileName();
+			try {
+				File.WriteAllText(masterFile, "chief\n");
+				Assert.Contains("このキーワードを操作する権限がありません。", Browser.Master().Get("AdminWrite.aspx?id=" + published).Body);
+			}
+			finally {
+				File.WriteAllText(masterFile, "master\n");
+			}
+			Assert.Contains("<subject>直しかけ</subject>", File.ReadAllText(file));
 		}
 
 		[Fact]
