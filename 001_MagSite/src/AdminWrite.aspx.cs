@@ -843,8 +843,9 @@ namespace MagSite
                 // コンテンツの修正の場合には、作成中コンテンツ用の場所に一度複製する。
                 ItemID duplicatedItemID = handlingItemID.ToDuplicatedDraftItemID();
 
-                // 作成中コンテンツを消す前に変更権限を確認する
-                Authorization.ConfirmAccessPermission(User.Identity.Name, ItemListManager.ContentList.GetItem(handlingItemID).Keyword);
+                // 原本を取得し、作成中コンテンツを消す前に変更権限を確認する
+                Item originalItem = ItemListManager.ContentList.GetItem(handlingItemID);
+                Authorization.ConfirmAccessPermission(User.Identity.Name, originalItem.Keyword);
 
                 // 既に作成中のコンテンツがあれば削除する
                 if (DraftManager.IsExist(duplicatedItemID))
@@ -852,8 +853,7 @@ namespace MagSite
                     DraftManager.Remove(duplicatedItemID);
                 }
 
-                // 原本を取得して作成中コンテンツ用の場所にコピーする
-                Item originalItem = ItemListManager.ContentList.GetItem(handlingItemID);
+                // 作成中コンテンツ用の場所にコピーする
                 DraftManager.AddDumplicatedDraftItem(originalItem, duplicatedItemID);
 
                 String url = Request.FilePath;
