@@ -1,5 +1,5 @@
 #!/bin/bash
-# Runs the site on this machine: nginx (127.0.0.1:8080, site/nginx.conf) -> fastcgi-mono-server4 (001_MagSite),
+# Runs the site on this machine: nginx (127.0.0.1:8080, site/nginx.conf) -> fastcgi-mono-server4 (MagSite),
 # and the product-search stand-in (127.0.0.1:8081) when it is built.
 #   ./site.sh start [DATA_DIR]   builds, starts, waits until the site answers
 #   ./site.sh stop               stops what start started
@@ -7,7 +7,7 @@
 cd "$(dirname "$0")" || exit 1
 ROOT=$(pwd)
 RUN=$ROOT/run
-SITE=$ROOT/001_MagSite
+SITE=$ROOT/MagSite
 URL=http://127.0.0.1:8080/
 
 stop() {
@@ -27,7 +27,7 @@ start() {
 	done
 	stop
 	# サイト (ライブラリと代替を含む) と商品検索の代替をビルドする。テストはビルドしない (テストの実行中に起動されるので)
-	for project in 001_MagSite/MagSite.csproj stubs/PeruService/PeruService.csproj; do
+	for project in MagSite/MagSite.csproj stubs/PeruService/PeruService.csproj; do
 		dotnet build "$project" -nologo -v q || exit 1
 	done
 	mkdir -p "$RUN/temp"
