@@ -83,7 +83,7 @@ namespace MagSite
                                 td.WriteText(d.ToString("yyyy年MM月dd日"));
 							}
 						}
-						using (NhTdInline td2 = tr.CreateTdInline()) {
+						using (NhTdInline td = tr.CreateTdInline()) {
 							{
                                 // Only published items link to Content.modf; a draft has no public
                                 // page, so its title is plain text, with a placeholder when it is
@@ -92,41 +92,41 @@ namespace MagSite
 								{
                                     if (c.SubjectFull.Trim().Length == 0)
 									{
-										td2.WriteText("(タイトル未入力)");
+										td.WriteText("(タイトル未入力)");
 									}
 									else
 									{
-                                        td2.WriteText(c.SubjectFull);
+                                        td.WriteText(c.SubjectFull);
 									}
 								} else {
-									td2.WriteAText("Content.modf?id=" + HttpUtility.UrlEncode(c.ItemID.ToString()),
+									td.WriteAText("Content.modf?id=" + HttpUtility.UrlEncode(c.ItemID.ToString()),
                                         c.SubjectFull);
 								}
 							}
 						}
 
-						using (NhTdInline td4 = tr.CreateTdInline()) {
+						using (NhTdInline td = tr.CreateTdInline()) {
 							{
-							    td4.WriteAText("AdminWrite.aspx?id="+HttpUtility.UrlEncode(list[i].ToString()),
+							    td.WriteAText("AdminWrite.aspx?id="+HttpUtility.UrlEncode(list[i].ToString()),
 							        "編集");
 							}
 						}
-						using (NhTdInline td5 = tr.CreateTdInline())
+						using (NhTdInline td = tr.CreateTdInline())
 						{
                             // The list link is shown only when at least one trackback record
                             // exists for the item.
                             if (TrackBackRecordManager.GetRecords(c.ItemID).Length > 0) {
-                                td5.WriteAText("AdminFn.aspx?fn=tblist&id="+
+                                td.WriteAText("AdminFn.aspx?fn=tblist&id="+
                                     HttpUtility.UrlEncode(c.ItemID.ToString()),
                                     "リスト"
                                     );
                             } else {
-                                td5.WriteText("(未受信)");
+                                td.WriteText("(未受信)");
                             }
 
 						}
-						using (NhTdInline td6 = tr.CreateTdInline()) {
-							td6.WriteAText("AdminFn.aspx?fn=delcontconf&id=" + HttpUtility.UrlEncode(c.ItemID.ToString()),
+						using (NhTdInline td = tr.CreateTdInline()) {
+							td.WriteAText("AdminFn.aspx?fn=delcontconf&id=" + HttpUtility.UrlEncode(c.ItemID.ToString()),
 								"削除");
 						}
 
@@ -332,9 +332,9 @@ namespace MagSite
 			// 自らのキーワードで定義している権限を取り除きます。
 			foreach(string s in ((Hashtable)h.Clone()).Keys)
 			{
-				// Only IDs first found at this keyword are dropped. An ID listed here whose case
-				// differs from an upper entry was never added, so it stays attributed to the upper
-				// keyword.
+				// Only IDs first found at this keyword are dropped. The walk starts at this keyword, so
+				// an upper entry that matches one of its IDs in any case was never added and is not
+				// shown either.
 				if (keyword.CompareTo(h[s]) == 0)
 				{
 					h.Remove(s);	

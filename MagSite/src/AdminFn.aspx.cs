@@ -76,16 +76,16 @@ namespace MagSite
 		/// <param name="message">メッセージ文字列</param>
 		private void showMesssageSub(string message)
 		{
-			ArrayList arrayList = new ArrayList();
+			ArrayList lines = new ArrayList();
 			StringReader sr = new StringReader(message);
 			while (true)
 			{
 				string line = sr.ReadLine();
 				if (line == null)
 					break;
-				arrayList.Add(line);
+				lines.Add(line);
 			}
-			showMesssageSub((string[])arrayList.ToArray(typeof(string)));
+			showMesssageSub((string[])lines.ToArray(typeof(string)));
 		}
 
 		/// <summary>
@@ -781,7 +781,7 @@ namespace MagSite
 		/// <returns></returns>
 		private ArrayList getRecievedTrackBackList(HttpRequest request, TrackBackRecord[] trackBackRecords)
 		{
-			ArrayList arrayList = new ArrayList();
+			ArrayList dates = new ArrayList();
 			foreach (string key in request.QueryString.Keys)
 			{
 				if (key.StartsWith("rtb"))
@@ -797,10 +797,10 @@ namespace MagSite
 					}
 					foreach (TrackBackRecord r in trackBackRecords)
 						if (r.RecievedDateTime == d)
-							arrayList.Add(d);
+							dates.Add(d);
 				}
 			}
-			return arrayList;
+			return dates;
 		}
 
 		/// <summary>

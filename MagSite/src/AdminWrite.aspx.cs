@@ -291,22 +291,22 @@ namespace MagSite
         {
             // Returns one more than the highest number parsed from the list entries; entries that
             // fail to parse are ignored, and an empty list yields 1.
-            int maxPlusOne = 0;
+            int maxNumber = 0;
 
             foreach (ListItem e in ListBoxFiles.Items)
             {
                 try
                 {
-                    if (maxPlusOne < Item.AttachedFile.ParseNumber(e.Text))
+                    if (maxNumber < Item.AttachedFile.ParseNumber(e.Text))
                     {
-                        maxPlusOne = Item.AttachedFile.ParseNumber(e.Text);
+                        maxNumber = Item.AttachedFile.ParseNumber(e.Text);
                     }
                 }
                 catch (InvalidOperationException)
                 {
                 }
             }
-            return maxPlusOne + 1;
+            return maxNumber + 1;
         }
 
         // Validation related methods
@@ -536,7 +536,7 @@ namespace MagSite
         {
             Item item = DraftManager.GetItem(handlingItemID);
 
-            // All reads and writes of a draft Item on this page lock on the Item instance.
+            // The draft Item is locked while it is updated.
             lock (item)
             {
                 item.BodyType = getBodyType();
@@ -951,8 +951,7 @@ namespace MagSite
         /// <param name="e"></param>
         protected void ButtonWrite_Click(object sender, EventArgs e)
         {
-            bool b = this.validation();
-            if (!b)
+            if (!this.validation())
             {
                 return;
             }
@@ -1069,14 +1068,14 @@ namespace MagSite
 
                     // Fills the first empty ASIN box for each code, embedded codes first, then
                     // represented ones; codes beyond the free boxes are dropped.
-                    foreach (String e2 in magml.EmbeddedAsins)
+                    foreach (String asin in magml.EmbeddedAsins)
                     {
                         TextBox[] peruAsins = this.peruAsins();
                         foreach (TextBox peruAsin in peruAsins)
                         {
                             if (peruAsin.Text.Trim().Length == 0)
                             {
-                                peruAsin.Text = e2;
+                                peruAsin.Text = asin;
                                 break;
                             }
                         }
@@ -1198,14 +1197,14 @@ namespace MagSite
             body.Append(TextBoxTitle.Text);
             body.Append("\r\n");
             body.Append("\r\n");
-            String text = item.GetDigestText();
+            String digest = item.GetDigestText();
             body.Append("★本文の先頭:\r\n");
             // Splits the digest into lines of at most 36 characters; e.g. 80 characters give lines
             // of 36, 36 and 8; an empty digest adds nothing.
-            for (int i = 0; i < text.Length; )
+            for (int i = 0; i < digest.Length; )
             {
-                int next = Math.Min(i + 36, text.Length);
-                body.Append(text.Substring(i, next - i));
+                int next = Math.Min(i + 36, digest.Length);
+                body.Append(digest.Substring(i, next - i));
                 body.Append("\r\n");
                 i = next;
             }
@@ -1525,11 +1524,11 @@ namespace MagSite
 
                 webclient.Headers.Add("user-agent", "MagSite1 Version 0.92 (Beta-Test)");
 
-                byte[] array = webclient.DownloadData(QueryPeruAsin.CreateUriOfItemSearch(DropDownListPeruSearchIndex.Text, keywords, title, page));
+                byte[] response = webclient.DownloadData(QueryPeruAsin.CreateUriOfItemSearch(DropDownListPeruSearchIndex.Text, keywords, title, page));
 
                 // 結果を表示
 
-                XmlTextReader xmlReader = new XmlTextReader(new MemoryStream(array));
+                XmlTextReader xmlReader = new XmlTextReader(new MemoryStream(response));
                 // DTDs and external entities are not processed in the downloaded XML.
                 xmlReader.DtdProcessing = DtdProcessing.Ignore;
                 xmlReader.XmlResolver = null;
@@ -1622,7 +1621,7 @@ namespace MagSite
         /// </summary>
         protected void ButtonFixParams_Click(object sender, EventArgs e)
         {
-            StringBuilder render = new StringBuilder();
+            StringBuilder fixedBody = new StringBuilder();
             StringReader reader = new StringReader(TextBoxBody.Text);
             while (true)
             {
@@ -1639,9 +1638,9 @@ namespace MagSite
                 // alphanumeric run, dropping the rest of the line; e.g. "$$asinr book 4774134902
                 // (new)" becomes "$$asinr 4774134902".
                 line = Regex.Replace(line, "(?<asin>\\$\\$asinr?)[ \t]+.*?(?<id>[0-9a-zA-Z]{10,13}).*", "${asin} ${id}");
-                render.AppendLine(line);
+                fixedBody.AppendLine(line);
             }
-            TextBoxBody.Text = render.ToString();
+            TextBoxBody.Text = fixedBody.ToString();
         }
     }
 }

@@ -17,15 +17,15 @@ namespace MagSite
 		{
 			FullKeyword fkey = URIQueryParser.ParseKeyword(Request.Params);
 			SectionDef sectionDef = SectionDefManager.GetSectionDef(fkey);
-			string S0010_Title = sectionDef.Title;
-			string S0020_KeywordSubTitle = "";
-			string S0030_ThisRSSTitle = S0010_Title;
+			string siteTitle = sectionDef.Title;
+			string keywordSubTitle = "";
+			string rssTitle = siteTitle;
 			// For a non-root keyword, the last keyword in the path becomes the subtitle, e.g.
 			// title "X" with last keyword "Y" gives "X 【Y】".
 			if(!fkey.IsRootKeyword())
 			{
-				S0020_KeywordSubTitle  = fkey.Keywords[fkey.Keywords.Length-1];
-				S0030_ThisRSSTitle = S0010_Title + " 【" + S0020_KeywordSubTitle + "】";
+				keywordSubTitle  = fkey.Keywords[fkey.Keywords.Length-1];
+				rssTitle = siteTitle + " 【" + keywordSubTitle + "】";
 			}
 
 			//出力準備
@@ -52,7 +52,7 @@ namespace MagSite
 				//1. チャネル
 				xtw.WriteStartElement("channel", rss10ns);
 				xtw.WriteAttributeString("about", rdfns, Request.Url.AbsoluteUri);
-				xtw.WriteElementString("title", rss10ns,S0030_ThisRSSTitle + " Update Information");
+				xtw.WriteElementString("title", rss10ns,rssTitle + " Update Information");
 
 				string link;
 
@@ -66,7 +66,7 @@ namespace MagSite
 				}
 
 				xtw.WriteElementString("link", rss10ns, link);
-				xtw.WriteElementString("title", dcns,S0030_ThisRSSTitle);
+				xtw.WriteElementString("title", dcns,rssTitle);
 				xtw.WriteElementString("creator", dcns, sectionDef.AdminstratorName);
 				ItemID latestItem = ItemListManager.ContentList.GetLatestItemID(fkey);
 				// dc:date is written only when the keyword has at least one item; an empty keyword
@@ -109,17 +109,17 @@ namespace MagSite
 					xtw.WriteStartElement("item", rss10ns);
 					xtw.WriteAttributeString("rdf", "about", rdfns, absurl);
 
-					Item x = ItemListManager.ContentList.GetItem(ary[i]);
+					Item item = ItemListManager.ContentList.GetItem(ary[i]);
 
-					string lastKeyword = x.Keyword.Keywords[x.Keyword.Keywords.Length-1];
-					string desc = "キーワード: " + WriteLib.KeywordToHumanReadableString(x.Keyword) + "\r\n"
-						+ "本文先頭:\r\n" + x.GetDigestText();
+					string lastKeyword = item.Keyword.Keywords[item.Keyword.Keywords.Length-1];
+					string desc = "キーワード: " + WriteLib.KeywordToHumanReadableString(item.Keyword) + "\r\n"
+						+ "本文先頭:\r\n" + item.GetDigestText();
 
-					xtw.WriteElementString("title", rss10ns, x.SubjectFull);
+					xtw.WriteElementString("title", rss10ns, item.SubjectFull);
 					xtw.WriteElementString("link", rss10ns, absurl);
 					xtw.WriteElementString("description", rss10ns, desc);
 					xtw.WriteElementString("date", dcns, RssUtility.FormatRssDate(ary[i].GetDateTime()));
-					xtw.WriteElementString("subject", dcns, WriteLib.KeywordToShortHumanReadableString(x.Keyword));
+					xtw.WriteElementString("subject", dcns, WriteLib.KeywordToShortHumanReadableString(item.Keyword));
 					xtw.WriteEndElement();
 				}
 

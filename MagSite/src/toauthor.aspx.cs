@@ -109,16 +109,14 @@ namespace MagSite
 
 		private string getContentUrl(ItemID itemID){
 			//完全修飾URLを取得。
-			string pstraUrl = Request.Url.AbsoluteUri;
+			string url = Request.Url.AbsoluteUri;
 
-			int pintLastIndex = pstraUrl.LastIndexOf("toauthor.aspx");
+			int lastIndex = url.LastIndexOf("toauthor.aspx");
 			// Returns "unknown" when the request URL does not contain the page name; otherwise the
 			// page name is replaced by the content link, e.g. ".../toauthor.aspx?id=5" gives
 			// ".../Content.modf?id=5".
-			if(pintLastIndex < 0) return "unknown";
-			string s = pstraUrl.Substring(0, pintLastIndex) + "Content.modf?id=" + itemID.ID;
-
-			return s;
+			if(lastIndex < 0) return "unknown";
+			return url.Substring(0, lastIndex) + "Content.modf?id=" + itemID.ID;
 		}
 
 		private void sendAdministrator(ItemID itemID)
