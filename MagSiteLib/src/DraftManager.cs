@@ -33,12 +33,11 @@ namespace MagSiteLib
 					{
 						// ファイル名の先頭部分にIDが含まれていたら
 						// そのアイテムを返す。
-						Item ret = new Item(
+						return new Item(
 							new GetItemFileName(FileLayout.GetContentFileName),
 							draftItemID,
 							new FullKeyword(fileBaseName.Substring(15)),
 							new NotifyUpdate(notifyUpdate));
-						return ret;
 
 					}
 
@@ -86,9 +85,9 @@ namespace MagSiteLib
 						if ( fileBaseName.Length < 14 ){ continue; } // 日時のないものは飛ばす。
                         // The ID is built from the index each time, so the search depends on
                         // CreateDraftItemID giving different IDs for different indexes.
-                        string largerStr = ItemID.CreateDraftItemID(newIndex).ID;
+                        string candidateID = ItemID.CreateDraftItemID(newIndex).ID;
 						if ( fileBaseName.Length >= 14
-                            && fileBaseName.StartsWith(largerStr)
+                            && fileBaseName.StartsWith(candidateID)
                             )
 						{
 							// ファイル名の先頭部分が衝突する場合

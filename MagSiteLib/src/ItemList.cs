@@ -37,19 +37,19 @@ namespace MagSiteLib
                 Path.GetFileName(getItemSearchMask()));
 			for(int i=0; i<fileList.Length; i++)
 			{
-                string wo = Path.GetFileNameWithoutExtension(fileList[i]);
+                string baseName = Path.GetFileNameWithoutExtension(fileList[i]);
                 // Only the first underscore separates ID from keyword, so a name like "ID_a_b"
                 // gives the ID "ID" and the keyword text "a_b".
-                int underscore = wo.IndexOf("_");
+                int underscore = baseName.IndexOf("_");
                 if (underscore < 0) {
                     // キーワードを持たないアイテムの場合
-                    fullList.Add(new ItemID(wo), null);
-                    keywordList.Add(new ItemID(wo), null);
+                    fullList.Add(new ItemID(baseName), null);
+                    keywordList.Add(new ItemID(baseName), null);
                 }
                 else {
                     // キーワードを持つアイテムの場合
-                    ItemID id = new ItemID(wo.Substring(0, underscore));
-                    FullKeyword keyword = new FullKeyword(wo.Substring(underscore+1));
+                    ItemID id = new ItemID(baseName.Substring(0, underscore));
+                    FullKeyword keyword = new FullKeyword(baseName.Substring(underscore+1));
                     fullList.Add(id, null);
                     keywordList.Add(id, keyword);
 
@@ -84,8 +84,8 @@ namespace MagSiteLib
         /// <param name="itemID">アイテムID</param>
         public bool IsExist(ItemID itemID)
         {
-            // Every index mutation takes this same lock, so readers that lock never see a
-            // half-updated set of tables.
+            // Items are added, moved and removed under this same lock, so readers that lock never
+            // see a half-updated set of tables.
             lock (this) {
                 return fullList.ContainsKey(itemID);
             }
@@ -149,8 +149,7 @@ namespace MagSiteLib
                     keywordBasedList.Add(newKeyword, newTable);
                 }
 
-                // Hashtable.Add throws if the ID is already in the new table, for example when the
-                // old and new keyword are equal and the old table was missing.
+                // Hashtable.Add throws if the ID is already in the new keyword's table.
                 newTable.Add(itemID, fullList[itemID]);
             }
         }
@@ -758,7 +757,8 @@ namespace MagSiteLib
         /// <param name="keyword"></param>
         public void AddNewKeyword(FullKeyword keyword)
         {
-            // Does not take the lock; the constructor calls it before the instance is shared.
+            // Does not take the lock; it only adds keyword tables, from the constructor and from
+            // SectionDefManager when a keyword is added.
             Hashtable keywordHashTable = (Hashtable)keywordBasedList[keyword];
             if (keywordHashTable == null) {
                 keywordHashTable = new Hashtable();

@@ -10,7 +10,7 @@ namespace MagSiteLib
 	/// </summary>
 	public class KeywordAccessRanking
 	{
-		private static Hashtable keywords;
+		private static Hashtable rankingsByKeyword;
 
 		public static void Reset()
 		{
@@ -19,14 +19,14 @@ namespace MagSiteLib
 				// Runs before the table is dropped; the next access reloads it from the files.
 				DelayedUpdater.Flash();
 
-				keywords = null;
+				rankingsByKeyword = null;
 			}
 		}
 
 		private static void initialize()
 		{
-			// Set before the loop so that getIt below does not re-enter initialize.
-			keywords = new Hashtable();
+			// Set before the loop so that getRankingByKeyword below does not re-enter initialize.
+			rankingsByKeyword = new Hashtable();
 
 			string[] fileNames =
 				Directory.GetFiles(
@@ -40,7 +40,7 @@ namespace MagSiteLib
 				if (fileName.StartsWith("total_"))
 				{
 					FullKeyword keyword = new FullKeyword(fileName.Substring(6));
-					getIt(keyword);
+					getRankingByKeyword(keyword);
 				}
 				else
 				{
@@ -55,7 +55,7 @@ namespace MagSiteLib
 						DateTime day = DateTime.ParseExact(datestr, "yyyyMMddHHmmss", null);
 						FullKeyword keyword = new FullKeyword(fileName.Substring(15));
 
-						getIt(keyword).GetAccessRanking(day);
+						getRankingByKeyword(keyword).GetAccessRanking(day);
 					}
 					catch (FormatException)
 					{
@@ -68,22 +68,22 @@ namespace MagSiteLib
 		/// Callers must hold the type lock. Never returns null, because a missing entry is created
 		/// empty.
 		/// </summary>
-		private static KeywordAccessRankingByKeyword getIt(FullKeyword keyword)
+		private static KeywordAccessRankingByKeyword getRankingByKeyword(FullKeyword keyword)
 		{
-			if (keywords == null)
+			if (rankingsByKeyword == null)
 				initialize();
 
-			if (keywords[keyword] == null)
-				keywords[keyword] = new KeywordAccessRankingByKeyword(keyword);
+			if (rankingsByKeyword[keyword] == null)
+				rankingsByKeyword[keyword] = new KeywordAccessRankingByKeyword(keyword);
 
-			return (KeywordAccessRankingByKeyword)keywords[keyword];
+			return (KeywordAccessRankingByKeyword)rankingsByKeyword[keyword];
 		}
 
 		public static AccessRanking GetTotalAccessRanking(FullKeyword keyword)
 		{
 			lock (typeof(KeywordAccessRanking))
 			{
-				return getIt(keyword).GetTotalAccessRanking();
+				return getRankingByKeyword(keyword).GetTotalAccessRanking();
 			}
 		}
 
@@ -91,7 +91,7 @@ namespace MagSiteLib
 		{
 			lock (typeof(KeywordAccessRanking))
 			{
-				return getIt(keyword).GetAccessRanking(day);
+				return getRankingByKeyword(keyword).GetAccessRanking(day);
 			}
 		}
 
@@ -105,32 +105,32 @@ namespace MagSiteLib
 			{
 				DateTime floorDay = new DateTime(day.Year, day.Month, day.Day);
 
-				if (keywords == null)
+				if (rankingsByKeyword == null)
 					initialize();
 
 				// Each strict prefix of each prefix counts the longer one. For a,b: [] counts [a]
 				// and [a,b], and [a] counts [a,b].
 				for (int tklen = 0; tklen < targetKeyword.Keywords.Length + 1; tklen++)
 				{
-					string[] temp = new string[tklen];
+					string[] countedParts = new string[tklen];
 					for (int i = 0; i < tklen; i++)
-						temp[i] = targetKeyword.Keywords[i];
+						countedParts[i] = targetKeyword.Keywords[i];
 
-					FullKeyword tempKeyword = new FullKeyword(temp);
+					FullKeyword countedKeyword = new FullKeyword(countedParts);
 
-					for (int len = 0; len < tempKeyword.Keywords.Length; len++)
+					for (int len = 0; len < countedKeyword.Keywords.Length; len++)
 					{
-						string[] temp2 = new string[len];
+						string[] rankingParts = new string[len];
 						for (int i = 0; i < len; i++)
-							temp2[i] = tempKeyword.Keywords[i];
+							rankingParts[i] = countedKeyword.Keywords[i];
 
-						FullKeyword tempKeyword2 = new FullKeyword(temp2);
+						FullKeyword rankingKeyword = new FullKeyword(rankingParts);
 
 						if (limitExceeded)
-							getIt(tempKeyword2).GetAccessRanking(floorDay).CountUp(tempKeyword);
+							getRankingByKeyword(rankingKeyword).GetAccessRanking(floorDay).CountUp(countedKeyword);
 
 						if (countTotal)
-							getIt(tempKeyword2).GetTotalAccessRanking().CountUp(tempKeyword);
+							getRankingByKeyword(rankingKeyword).GetTotalAccessRanking().CountUp(countedKeyword);
 					}
 				}
 			}
@@ -172,7 +172,7 @@ namespace MagSiteLib
 					{
 						DateTime day = DateTime.ParseExact(fileName.Substring(0, "yyyyMMddHHmmss".Length), "yyyyMMddHHmmss", null);
 
-						getIt(superKeyword).GetAccessRanking(day).RemoveTarget(rankingTargetKeyword);
+						getRankingByKeyword(superKeyword).GetAccessRanking(day).RemoveTarget(rankingTargetKeyword);
 					}
 					catch (FormatException)
 					{
@@ -180,7 +180,7 @@ namespace MagSiteLib
 				}
 			}
 
-			getIt(superKeyword).GetTotalAccessRanking().RemoveTarget(rankingTargetKeyword);
+			getRankingByKeyword(superKeyword).GetTotalAccessRanking().RemoveTarget(rankingTargetKeyword);
 		}
 
 		private static void removeKeywordrankingFileForOneKeyword(FullKeyword rankingTargetKeyword)
@@ -202,7 +202,7 @@ namespace MagSiteLib
 					{
 						DateTime day = DateTime.ParseExact(fileName.Substring(0, "yyyyMMddHHmmss".Length), "yyyyMMddHHmmss", null);
 
-						getIt(rankingTargetKeyword).GetAccessRanking(day).Clear();
+						getRankingByKeyword(rankingTargetKeyword).GetAccessRanking(day).Clear();
 					}
 					catch (FormatException)
 					{
@@ -210,25 +210,25 @@ namespace MagSiteLib
 				}
 			}
 
-			getIt(rankingTargetKeyword).GetTotalAccessRanking().Clear();
+			getRankingByKeyword(rankingTargetKeyword).GetTotalAccessRanking().Clear();
 		}
 
 		public static void RemoveKeyword(FullKeyword rankingTargetKeyword)
 		{
 			lock (typeof(KeywordAccessRanking))
 			{
-				if (keywords == null)
+				if (rankingsByKeyword == null)
 					initialize();
 
 				// Removes the keyword from the rankings of every prefix, from empty up to itself,
 				// then clears its own rankings.
 				for (int tklen = 0; tklen < rankingTargetKeyword.Keywords.Length + 1; tklen++)
 				{
-					string[] temp = new string[tklen];
+					string[] superParts = new string[tklen];
 					for (int i = 0; i < tklen; i++)
-						temp[i] = rankingTargetKeyword.Keywords[i];
+						superParts[i] = rankingTargetKeyword.Keywords[i];
 
-					FullKeyword superKeyword = new FullKeyword(temp);
+					FullKeyword superKeyword = new FullKeyword(superParts);
 
 					removeKeywordFromOneKeyword(rankingTargetKeyword, superKeyword);
 				}

@@ -68,15 +68,15 @@ namespace MagSiteLib
 			return values.TryGetValue(name, out value) ? value : "";
 		}
 
-		private EBodyType getType(string name)
+		private EBodyType getBodyType(string name)
 		{
 			return get(name).Length == 0 ? EBodyType.PlaneText : (EBodyType)Enum.Parse(typeof(EBodyType), get(name));
 		}
 
 		public string Title { get { return get("title"); } set { values["title"] = value; } }
-		public EBodyType HeadTextType { get { return getType("headTextType"); } set { values["headTextType"] = value.ToString(); } }
+		public EBodyType HeadTextType { get { return getBodyType("headTextType"); } set { values["headTextType"] = value.ToString(); } }
 		public string HeadText { get { return get("headText"); } set { values["headText"] = value; } }
-		public EBodyType FootTextType { get { return getType("footTextType"); } set { values["footTextType"] = value.ToString(); } }
+		public EBodyType FootTextType { get { return getBodyType("footTextType"); } set { values["footTextType"] = value.ToString(); } }
 		public string FootText { get { return get("footText"); } set { values["footText"] = value; } }
 		public string SystemMessageTitle { get { return get("systemMessageTitle"); } set { values["systemMessageTitle"] = value; } }
 		public string NewContentsTitle { get { return get("newContentsTitle"); } set { values["newContentsTitle"] = value; } }

@@ -46,15 +46,15 @@ namespace MagSiteLib
 		/// <summary>
 		/// キーワードを▲→A→Bの形で、段ごとに linkPage?kw=... へのリンクにして書く。
 		/// </summary>
-		public static void WriteKeyword(NhInline i, FullKeyword keyword, string linkPage, string userName)
+		public static void WriteKeyword(NhInline inline, FullKeyword keyword, string linkPage, string userName)
 		{
 			string[] keywords = keyword.Keywords;
 			for (int n = 0; n <= keywords.Length; n++) {
 				string[] upper = new string[n];
 				Array.Copy(keywords, upper, n);
 				if (n > 0)
-					i.WriteText(separator);
-				i.WriteAText(linkPage + "?" + BuildKeywordParameter(new FullKeyword(upper)), n == 0 ? rootMark : keywords[n - 1]);
+					inline.WriteText(separator);
+				inline.WriteAText(linkPage + "?" + BuildKeywordParameter(new FullKeyword(upper)), n == 0 ? rootMark : keywords[n - 1]);
 			}
 		}
 
